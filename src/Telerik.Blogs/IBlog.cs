@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 
 namespace Telerik.Blogs
 {
@@ -7,13 +6,7 @@ namespace Telerik.Blogs
 	{
 		Guid ID { get; }
 		string Name { get; set; }
-		string Owner { get; set; }
 		string Author { get; set; }
 		string BlogPage { get; set; }
-		bool AllowComments { get; set; }
-		int PostsCount { get; }
-		IList Posts { get; }
-		int DynamicPostCount { get; }
-		int CommentsCount { get; }
 	}
 }
