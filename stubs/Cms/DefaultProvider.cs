@@ -83,16 +83,19 @@ namespace Telerik.Cms.Engine.Data.Providers
 			this.odbProvider = new OdbDataProvider(name);
 		}
 
+		/// <summary>
+		/// The provider's variables, kept in memory; all are global in this stand-in.
+		/// </summary>
 		public string GetVariable(string name, bool global)
 		{
 			string value;
-			this.variables.TryGetValue(global ? name : this.application + name, out value);
+			this.variables.TryGetValue(name, out value);
 			return value;
 		}
 
 		public void SetVariable(string name, string value, bool global)
 		{
-			this.variables[global ? name : this.application + name] = value;
+			this.variables[name] = value;
 		}
 
 		public IContent CreateContent()

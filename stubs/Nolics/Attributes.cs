@@ -24,10 +24,7 @@ namespace Nolics.ORMapper.Base
 	{
 		public NControlPropertyAttribute(NControlPropertyTypes type)
 		{
-			this.Type = type;
 		}
-
-		public NControlPropertyTypes Type { get; private set; }
 
 		public int Ordinal { get; set; }
 	}

@@ -73,7 +73,7 @@ namespace Nolics.ORMapper.Base
 			this.isNull = true;
 		}
 
-		public bool IsNull
+		internal bool IsNull
 		{
 			get { return this.isNull; }
 		}

@@ -86,7 +86,7 @@ namespace Nolics.ORMapper.Base
 	{
 		private Dictionary<string, object> row;
 
-		public OdbSerializationLoad(Dictionary<string, object> row, OdbDataProvider provider, ObDataCache cache)
+		internal OdbSerializationLoad(Dictionary<string, object> row, OdbDataProvider provider, ObDataCache cache)
 		{
 			this.row = row;
 			this.Provider = provider;
@@ -97,7 +97,7 @@ namespace Nolics.ORMapper.Base
 
 		public ObDataCache Cache { get; private set; }
 
-		public IEnumerable<string> Names
+		internal IEnumerable<string> Names
 		{
 			get { return this.row.Keys; }
 		}
@@ -131,10 +131,11 @@ namespace Nolics.ORMapper.Schema
 			get { return classes; }
 		}
 
-		public static void Initialize(bool replace, Assembly assembly)
+		/// <summary>
+		/// Registers the persistent classes of the assembly; OdbDataProvider.Upgrade creates their tables.
+		/// </summary>
+		public static void Initialize(bool createSchema, Assembly assembly)
 		{
-			if (replace)
-				classes.Clear();
 			foreach (Type type in assembly.GetTypes())
 			{
 				if (Attribute.IsDefined(type, typeof(NObjectAttribute), false) && !classes.Contains(type))

@@ -79,7 +79,7 @@ namespace Nolics.ORMapper.Base
 			get { return current; }
 		}
 
-		public IOdbClass Find(ObKey key)
+		internal IOdbClass Find(ObKey key)
 		{
 			IOdbClass obj;
 			this.objects.TryGetValue(key, out obj);

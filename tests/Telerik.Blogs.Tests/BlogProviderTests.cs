@@ -147,7 +147,7 @@ namespace Telerik.Blogs.Tests
 		}
 
 		[Fact]
-		public void AdjacentPosts_FollowTheSortOfTheBlogsPosts()
+		public void AdjacentPosts_FollowTheSortOfTheBlogsPostsAreNullAtTheEndsAndRefuseEmptyIds()
 		{
 			DefaultBlogProvider provider = NewProvider();
 			IBlog blog = SaveBlog(provider, "Adjacent", null);
@@ -157,18 +157,8 @@ namespace Telerik.Blogs.Tests
 
 			Assert.Equal(first.ID, provider.GetPreviousPost(second.ID, blog.ID, "Publication_Date").ID);
 			Assert.Equal(third.ID, provider.GetNextPost(second.ID, blog.ID, "Publication_Date").ID);
-		}
-
-		[Fact]
-		public void AdjacentPosts_AreNullAtTheEndsAndRefuseEmptyIds()
-		{
-			DefaultBlogProvider provider = NewProvider();
-			IBlog blog = SaveBlog(provider, "Ends", null);
-			IContent first = SavePost(provider, blog, 1, ContentStatus.Published);
-			IContent last = SavePost(provider, blog, 2, ContentStatus.Published);
-
 			Assert.Null(provider.GetPreviousPost(first.ID, blog.ID, "Publication_Date"));
-			Assert.Null(provider.GetNextPost(last.ID, blog.ID, "Publication_Date"));
+			Assert.Null(provider.GetNextPost(third.ID, blog.ID, "Publication_Date"));
 			Assert.Throws<ArgumentException>(() => provider.GetNextPost(Guid.Empty, blog.ID, null));
 			Assert.Throws<ArgumentException>(() => provider.GetPreviousPost(first.ID, Guid.Empty, null));
 		}
