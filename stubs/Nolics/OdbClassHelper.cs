@@ -40,7 +40,7 @@ namespace Nolics.ORMapper.Base
 			cache = serInfo.Cache;
 			tran = null;
 			state = OdbObjectStates.Attached;
-			return (IOdbView)cache.Find(obj.GetPrimaryKey()) ?? obj;
+			return cache.Find(obj.GetPrimaryKey()) ?? obj;
 		}
 
 		public static void SaveClass(IOdbView view, OdbSerializationSave serInfo)

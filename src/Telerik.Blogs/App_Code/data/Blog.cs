@@ -126,7 +126,7 @@ namespace Telerik.Blogs.Data
             var view = this as IOdbClass;
             if (view.CurrentState == OdbObjectStates.Joined)
             {
-                var provider = ContentManager.Providers[(view as IOdbView).Provider.Name];
+                var provider = ContentManager.Providers[view.Provider.Name];
                 int count = provider.ContentCount(ContentStatus.Published, new Guid[] {ID}, null);
                 if (count != PostsCount)
                     PostsCount = count;
@@ -135,7 +135,7 @@ namespace Telerik.Blogs.Data
 
         public Blog()
         {
-            OdbClassHelper.ContructClass((IOdbView)this);
+            OdbClassHelper.ContructClass(this);
         }
 
         OdbDataProvider IOdbView.Provider
@@ -165,7 +165,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__Application; }
             set
             {
-                OdbClassHelper.CheckCPAssign((IOdbView)this, "Application", _fld__Application, value);
+                OdbClassHelper.CheckCPAssign(this, "Application", _fld__Application, value);
                 _fld__Application = value;
                 FirePropertyChanged("Application");
             }
@@ -178,7 +178,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__ID; }
             set
             {
-                OdbClassHelper.CheckCPAssign((IOdbView)this, "ID", _fld__ID, value);
+                OdbClassHelper.CheckCPAssign(this, "ID", _fld__ID, value);
                 _fld__ID = value;
                 FirePropertyChanged("ID");
             }
@@ -190,7 +190,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__Name; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "Name", _fld__Name, value);
+                OdbClassHelper.CheckAssign(this, "Name", _fld__Name, value);
                 _fld__Name = value;
                 FirePropertyChanged("Name");
             }
@@ -202,7 +202,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__Description; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "Description", _fld__Description, value);
+                OdbClassHelper.CheckAssign(this, "Description", _fld__Description, value);
                 _fld__Description = value;
                 FirePropertyChanged("Description");
             }
@@ -214,7 +214,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__Owner; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "Owner", _fld__Owner, value);
+                OdbClassHelper.CheckAssign(this, "Owner", _fld__Owner, value);
                 _fld__Owner = value;
                 FirePropertyChanged("Owner");
             }
@@ -226,7 +226,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__PostPage; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "PostPage", _fld__PostPage, value);
+                OdbClassHelper.CheckAssign(this, "PostPage", _fld__PostPage, value);
                 _fld__PostPage = value;
                 FirePropertyChanged("PostPage");
             }
@@ -238,7 +238,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__BlogPage; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "BlogPage", _fld__BlogPage, value);
+                OdbClassHelper.CheckAssign(this, "BlogPage", _fld__BlogPage, value);
                 _fld__BlogPage = value;
                 FirePropertyChanged("BlogPage");
             }
@@ -250,7 +250,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__DateCreated; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "DateCreated", _fld__DateCreated, value);
+                OdbClassHelper.CheckAssign(this, "DateCreated", _fld__DateCreated, value);
                 _fld__DateCreated = value;
                 FirePropertyChanged("DateCreated");
             }
@@ -262,7 +262,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__AllowComments; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "AllowComments", _fld__AllowComments, value);
+                OdbClassHelper.CheckAssign(this, "AllowComments", _fld__AllowComments, value);
                 _fld__AllowComments = value;
                 FirePropertyChanged("AllowComments");
             }
@@ -274,7 +274,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__CommentsModeration; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "CommentsModeration", _fld__CommentsModeration, value);
+                OdbClassHelper.CheckAssign(this, "CommentsModeration", _fld__CommentsModeration, value);
                 _fld__CommentsModeration = value;
                 FirePropertyChanged("CommentsModeration");
             }
@@ -286,7 +286,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__Author; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "Author", _fld__Author, value);
+                OdbClassHelper.CheckAssign(this, "Author", _fld__Author, value);
                 _fld__Author = value;
                 FirePropertyChanged("Author");
             }
@@ -298,7 +298,7 @@ namespace Telerik.Blogs.Data
             get { return _fld__PostsCount; }
             set
             {
-                OdbClassHelper.CheckAssign((IOdbView)this, "PostsCount", _fld__PostsCount, value);
+                OdbClassHelper.CheckAssign(this, "PostsCount", _fld__PostsCount, value);
                 _fld__PostsCount = value;
                 FirePropertyChanged("PostsCount");
             }
@@ -314,7 +314,7 @@ namespace Telerik.Blogs.Data
 
         public virtual void FirePropertyChanged(string propertyName)
         {
-            OdbClassHelper.PropertyChanged(propertyChanged, (IOdbClass)this, propertyName);
+            OdbClassHelper.PropertyChanged(propertyChanged, this, propertyName);
         }
 
         ObKey IOdbClass.GetPrimaryKey()
@@ -328,9 +328,9 @@ namespace Telerik.Blogs.Data
 
         IOdbView IOdbView.LoadDSData(OdbSerializationLoad serInfo)
         {
-            OdbClassHelper.BeginLoadClass((IOdbClass)this, serInfo);
+            OdbClassHelper.BeginLoadClass(this, serInfo);
             nn_LoadDSData(serInfo);
-            return OdbClassHelper.EndLoadClass((IOdbClass)this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
+            return OdbClassHelper.EndLoadClass(this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
         }
 
         protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
@@ -372,24 +372,24 @@ namespace Telerik.Blogs.Data
 
         void IOdbView.SaveDSData(OdbSerializationSave serInfo)
         {
-            OdbClassHelper.SaveClass((IOdbView)this, serInfo);
+            OdbClassHelper.SaveClass(this, serInfo);
             nn_SaveDSData(serInfo);
         }
 
         protected virtual void nn_SaveDSData(OdbSerializationSave serInfo)
         {
-            serInfo.SetValue("Application", (IOdbView)this, _fld__Application, _org__Application, typeof(string));
-            serInfo.SetValue("ID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
-            serInfo.SetValue("Name", (IOdbView)this, _fld__Name, _org__Name, typeof(string));
-            serInfo.SetValue("Description", (IOdbView)this, _fld__Description, _org__Description, typeof(string));
-            serInfo.SetValue("Owner", (IOdbView)this, _fld__Owner, _org__Owner, typeof(string));
-            serInfo.SetValue("PostPage", (IOdbView)this, _fld__PostPage, _org__PostPage, typeof(string));
-            serInfo.SetValue("BlogPage", (IOdbView)this, _fld__BlogPage, _org__BlogPage, typeof(string));
-            serInfo.SetValue("DateCreated", (IOdbView)this, UtcDateTimeValueAttribute.ValueToDS(_fld__DateCreated), UtcDateTimeValueAttribute.ValueToDS(_org__DateCreated), typeof(DateTime));
-            serInfo.SetValue("AllowComments", (IOdbView)this, BooleanValueAttribute.SaveAsBool(_fld__AllowComments), BooleanValueAttribute.SaveAsBool(_org__AllowComments), typeof(bool));
-            serInfo.SetValue("CommentsModeration", (IOdbView)this, BooleanValueAttribute.SaveAsBool(_fld__CommentsModeration), BooleanValueAttribute.SaveAsBool(_org__CommentsModeration), typeof(bool));
-            serInfo.SetValue("Author", (IOdbView)this, _fld__Author, _org__Author, typeof(string));
-            serInfo.SetValue("PostsCount", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__PostsCount), IntegerValueAttribute.ValueToDS(_org__PostsCount), typeof(int));
+            serInfo.SetValue("Application", this, _fld__Application, _org__Application, typeof(string));
+            serInfo.SetValue("ID", this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
+            serInfo.SetValue("Name", this, _fld__Name, _org__Name, typeof(string));
+            serInfo.SetValue("Description", this, _fld__Description, _org__Description, typeof(string));
+            serInfo.SetValue("Owner", this, _fld__Owner, _org__Owner, typeof(string));
+            serInfo.SetValue("PostPage", this, _fld__PostPage, _org__PostPage, typeof(string));
+            serInfo.SetValue("BlogPage", this, _fld__BlogPage, _org__BlogPage, typeof(string));
+            serInfo.SetValue("DateCreated", this, UtcDateTimeValueAttribute.ValueToDS(_fld__DateCreated), UtcDateTimeValueAttribute.ValueToDS(_org__DateCreated), typeof(DateTime));
+            serInfo.SetValue("AllowComments", this, BooleanValueAttribute.SaveAsBool(_fld__AllowComments), BooleanValueAttribute.SaveAsBool(_org__AllowComments), typeof(bool));
+            serInfo.SetValue("CommentsModeration", this, BooleanValueAttribute.SaveAsBool(_fld__CommentsModeration), BooleanValueAttribute.SaveAsBool(_org__CommentsModeration), typeof(bool));
+            serInfo.SetValue("Author", this, _fld__Author, _org__Author, typeof(string));
+            serInfo.SetValue("PostsCount", this, IntegerValueAttribute.ValueToDS(_fld__PostsCount), IntegerValueAttribute.ValueToDS(_org__PostsCount), typeof(int));
         }
 
         public virtual void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache)
@@ -399,23 +399,23 @@ namespace Telerik.Blogs.Data
                 _fld__ID = Guid.NewGuid();
             }
             nn_committed();
-            OdbClassHelper.CreateClass((IOdbClass)this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+            OdbClassHelper.CreateClass(this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
         }
 
         void IOdbClass.Undelete()
         {
-            OdbClassHelper.UndeleteClass((IOdbClass)this, ref nn_state);
+            OdbClassHelper.UndeleteClass(this, ref nn_state);
         }
 
         void IOdbView.Attach(OdbDataProvider provider, ObDataCache cache)
         {
-            OdbClassHelper.AttachProvider((IOdbClass)this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+            OdbClassHelper.AttachProvider(this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
         }
 
         public virtual void Delete()
         {
             nn_DeleteObject();
-            OdbClassHelper.DeleteClass((IOdbClass)this, ref nn_state);
+            OdbClassHelper.DeleteClass(this, ref nn_state);
         }
 
         protected virtual void nn_DeleteObject()
@@ -424,7 +424,7 @@ namespace Telerik.Blogs.Data
 
         void IOdbClass.BeginCommit()
         {
-            OdbClassHelper.VerifyClass((IOdbClass)this);
+            OdbClassHelper.VerifyClass(this);
             nn_verifyData();
         }
 
@@ -448,12 +448,12 @@ namespace Telerik.Blogs.Data
 
         void IOdbClass.Join(Transaction tran)
         {
-            OdbClassHelper.JoinTransaction((IOdbClass)this, tran, ref nn_transaction, ref nn_state);
+            OdbClassHelper.JoinTransaction(this, tran, ref nn_transaction, ref nn_state);
         }
 
         void IOdbClass.Leave(Transaction tran, bool undo)
         {
-            OdbClassHelper.LeaveTransaction((IOdbClass)this, tran, undo, ref nn_transaction, ref nn_state);
+            OdbClassHelper.LeaveTransaction(this, tran, undo, ref nn_transaction, ref nn_state);
             if (undo)
             {
                 nn_undo();
