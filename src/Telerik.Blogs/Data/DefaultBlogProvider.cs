@@ -38,8 +38,8 @@ namespace Telerik.Blogs.Data
 		public override string ContentProviderKey
 		{
 			get { return "BlogProv"; }
-        #endregion
         }
+        #endregion
 
         public override ITemplate ShareContentDialogLayoutTemplate
         {
