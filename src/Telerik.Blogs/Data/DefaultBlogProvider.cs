@@ -153,8 +153,8 @@ namespace Telerik.Blogs.Data
 			blogs.AndCondition("ID", QueryCondition.EqualTo,
 				ids[0]);
 
-			for (int id = 1; id < ids.Length; id++)
-				blogs.OrCondition("ID", QueryCondition.EqualTo, ids[id]);
+			for (int index = 1; index < ids.Length; index++)
+				blogs.OrCondition("ID", QueryCondition.EqualTo, ids[index]);
 
 			blogs.LoadAll();
 
@@ -248,7 +248,7 @@ namespace Telerik.Blogs.Data
 				blog = (Blog)OdbClass.LoadByPrimaryKey(blog, this.odbProvider, ObDataCache.Current);
 				if (blog != null)
 				{
-					IOdbClass blogAsOdb = (IOdbClass)blog;
+					IOdbClass blogAsOdb = blog;
 
 					if (blogAsOdb.CurrentTransaction == null)
 						new Transaction().Join(blogAsOdb);
