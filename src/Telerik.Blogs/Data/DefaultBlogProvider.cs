@@ -369,16 +369,15 @@ namespace Telerik.Blogs.Data
 			postsQuery.OrderBy = "DateCreated";
 			postsQuery.LoadAll();
 
-			IList entries = postsQuery;
-			IList iList = new List<IContent>();
+			IList posts = new List<IContent>();
 
-			foreach (IContent post in entries)
+			foreach (IContent post in postsQuery)
 			{
 				if (post.DateCreated >= startDate && post.DateCreated <= endDate)
-					iList.Add(post);
+					posts.Add(post);
 			}
 
-			return iList;
+			return posts;
 		}
 		#endregion
 
